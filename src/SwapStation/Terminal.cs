@@ -8,7 +8,6 @@
  */
 using System;
 using System.Linq;
-using DiskCardGame;
 using TMPro;
 using UnityEngine;
 
