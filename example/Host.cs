@@ -49,6 +49,7 @@ namespace SwapStation.Example
                     foreach (var k in a.Skip(1)) Keyboard.current[k].isPressed = true;
                     Wait(Frame);
                     foreach (var k in a.Skip(1)) Keyboard.current[k].isPressed = false;
+                    Wait(Frame);
                     break;
                 case "hold": Keyboard.current[a[1]].isPressed = true; Say("Holding " + a[1]); break;
                 case "release": Keyboard.current[a[1]].isPressed = false; Say("Released " + a[1]); break;
@@ -103,6 +104,7 @@ namespace SwapStation.Example
             m.leftButton.isPressed = true;
             Wait(Frame);
             m.leftButton.isPressed = false;
+            Wait(Frame);
         }
 
         /// <summary>Each visible text on an overlay canvas, in order, with its centre on the screen.</summary>
