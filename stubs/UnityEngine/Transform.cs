@@ -43,8 +43,6 @@ namespace UnityEngine
             localRotation = parentTr == null ? rot : Quaternion.Inverse(parentTr.rotation) * rot;
         }
 
-        public void SetParent(Transform p) => SetParent(p, true);
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 pos = position;
