@@ -69,7 +69,7 @@ namespace SwapStation.Example
         static void Say(string s) => Console.WriteLine(s);
 
         /// <summary>Runs frames at 60 a second.</summary>
-        internal static void Wait(float seconds)
+        static void Wait(float seconds)
         {
             for (int i = 0; i < Math.Max(1, (int)Math.Round(seconds * 60f)); i++) Engine.RunFrame(Frame);
         }
@@ -85,18 +85,20 @@ namespace SwapStation.Example
         }
 
         /// <summary>Stands you 1.5 m in front of the terminal and aims the camera at it.</summary>
-        internal static void Look()
+        static void Look()
         {
             var t = Terminal.Current;
             if (!t) { Say("No terminal yet."); return; }
             var stand = t.transform.position + t.transform.forward * 1.5f;
             PlayerAvatar.instance.transform.position = stand;
             var cam = GameDirector.instance.MainCamera.transform;
-            cam.position = stand + Vector3.up * 1.5f;
-            cam.SetPositionAndRotation(cam.position, Quaternion.LookRotation(t.transform.position + Vector3.up * 1.1f - cam.position));
+            var eye = stand + Vector3.up * 1.5f;
+            cam.SetPositionAndRotation(eye, Quaternion.LookRotation(t.transform.position + Vector3.up * 1.1f - eye));
+            Wait(Frame);
             Say("Looking at the terminal from " + cam.position);
         }
 
+        /// <summary>A left click at that screen point: one frame down, then one frame up.</summary>
         internal static void Click(Vector2 point)
         {
             var m = Mouse.current;

@@ -61,7 +61,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component
         {
             // Anything drawn on a canvas needs a rect.
-            if (typeof(T).Name is "Canvas" or "Image" or "TextMeshProUGUI" && tr is not RectTransform) ToRect();
+            if ((typeof(T) == typeof(Canvas) || typeof(T) == typeof(UI.Image) || typeof(TMPro.TMP_Text).IsAssignableFrom(typeof(T))) && tr is not RectTransform) ToRect();
             var c = (T)Activator.CreateInstance(typeof(T), true);
             c.gameObject = this;
             Components.Add(c);
