@@ -40,7 +40,6 @@ namespace UnityEngine
         {
             Pending.Clear();
             foreach (var g in GameObject.All.ToList()) if (g.transform.parent == null) Kill(g);
-            InputSystem.InputSystem.RollOver();
             foreach (var c in InputSystem.Keyboard.current.controls.Values) ((InputSystem.Controls.ButtonControl)c).isPressed = false;
             InputSystem.Mouse.current.leftButton.isPressed = false;
             InputSystem.InputSystem.RollOver();
