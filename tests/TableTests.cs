@@ -11,8 +11,10 @@ namespace SwapStation.Tests
 {
     public class TableTests : HostTest
     {
-        static int Stored(string name, string key = "Health") =>
-            Upgrades.Count(Upgrades.Prefix + key, StatsManager.instance.playerNames.First(kv => kv.Value == name).Key);
+        /// <summary>The id under which the save knows this player, present or gone.</summary>
+        static string Id(string name) => StatsManager.instance.playerNames.First(kv => kv.Value == name).Key;
+
+        static int Stored(string name, string key = "Health") => Upgrades.Count(Upgrades.Prefix + key, Id(name));
 
         [Fact]
         public void Rows_and_players_are_listed_in_order()
@@ -131,11 +133,11 @@ namespace SwapStation.Tests
             Assert.True(SemiFunc.IsMultiplayer());
             Click(Cell("Health", "Bob", "-"));
             Assert.Equal(1, Stored("Bob"));
-            Assert.Contains("-1 Health -> " + SemiFunc.PlayerAvatarGetFromSteamID(StatsManager.instance.playerNames.First(kv => kv.Value == "Bob").Key).steamID, Log);
+            Assert.Contains("-1 Health -> " + Id("Bob"), Log);
 
             Click(Cell("Health", "Cy", "+"));
             Assert.Equal(2, Stored("Cy"));
-            StatsManager.instance.dictionaryOfDictionaries["playerUpgradeHealth"][StatsManager.instance.playerNames.First(kv => kv.Value == "Cy").Key] = 0;
+            StatsManager.instance.dictionaryOfDictionaries["playerUpgradeHealth"][Id("Cy")] = 0;
             Upgrades.Undo();
             Assert.Equal(0, Stored("Cy"));
         }

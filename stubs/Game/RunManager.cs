@@ -62,11 +62,9 @@ public static class RunManager
     /// <summary>A player leaves the run; their counts and name stay in the save.</summary>
     public static void Leave(string name)
     {
-        var p = Find(name);
+        var p = GameDirector.instance.PlayerList.FirstOrDefault(x => x && x.playerName == name);
         if (!p) return;
         GameDirector.instance.PlayerList.Remove(p);
         Object.Destroy(p.gameObject);
     }
-
-    public static PlayerAvatar Find(string name) => GameDirector.instance.PlayerList.FirstOrDefault(p => p && p.playerName == name);
 }
