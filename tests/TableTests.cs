@@ -147,7 +147,7 @@ namespace SwapStation.Tests
         {
             var file = Path.Combine(Paths.ConfigPath, "SwapStation", "save1.reserve.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllLines(file, new[] { "playerUpgradeHealth=2", "junk", "playerUpgradeSpeed=-1", "=4", "playerUpgradeRange=x" });
+            File.WriteAllLines(file, new[] { "playerUpgradeHealth=2", "junk", "playerUpgradeSpeed=-1", "=4", " =3", "playerUpgradeRange=x" });
             Open();
             Assert.Equal(2, Value("Health", "RESERVE"));
             Assert.Equal(2, Upgrades.ReserveTotal);

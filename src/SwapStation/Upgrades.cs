@@ -207,10 +207,10 @@ namespace SwapStation
                 if (!File.Exists(f)) return;
                 foreach (var line in File.ReadAllLines(f))
                 {
-                    // The last '=' splits key from count. Lines with no '=', an empty key, or a
-                    // count that is not a positive number are skipped.
+                    // The last '=' splits key from count. Lines with no '=', an empty or blank
+                    // key, or a count that is not a positive number are skipped.
                     int i = line.LastIndexOf('=');
-                    if (i <= 0) continue;
+                    if (i < 0 || string.IsNullOrWhiteSpace(line.Substring(0, i))) continue;
                     if (int.TryParse(line.Substring(i + 1).Trim(), out int v) && v > 0) reserve[line.Substring(0, i).Trim()] = v;
                 }
                 Plugin.Log.LogInfo($"Reserve loaded: {ReserveTotal} upgrade(s) ({Path.GetFileName(f)})");
