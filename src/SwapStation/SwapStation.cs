@@ -251,8 +251,8 @@ namespace SwapStation
             if (font) return true;
             // The font is taken from the energy or health HUD text so the terminal matches the
             // game's look. The TMP default font is used only when neither has one.
-            TMP_Text t = EnergyUI.instance && EnergyUI.instance.Text ? (TMP_Text)EnergyUI.instance.Text
-                       : HealthUI.instance ? (TMP_Text)HealthUI.instance.Text : null;
+            TMP_Text t = EnergyUI.instance && EnergyUI.instance.Text ? EnergyUI.instance.Text
+                       : HealthUI.instance ? HealthUI.instance.Text : null;
             if (t && t.font) { font = t.font; fontMat = t.fontSharedMaterial; return true; }
             font = TMP_Settings.defaultFontAsset;
             // fontMat stays null on this path. If TMP has no default font either, this returns

@@ -101,7 +101,7 @@ namespace SwapStation
             {
                 center = Vector3.zero;
                 foreach (var sp in spawns) center += sp;
-                center /= (float)spawns.Count;
+                center /= spawns.Count;
                 how = spawns.Count + " spawns";
             }
             else if (TruckSafetySpawnPoint.instance)
@@ -179,7 +179,7 @@ namespace SwapStation
                     if (sub.normal.y < 0.85f || Mathf.Abs(sub.point.y - center.y) > 0.5f) continue; // flat, walkable floor
                     p.y = sub.point.y;
                     // the wall must be right behind the station
-                    if (!Physics.Raycast(p + Vector3.up * 0.9f, inward, out RaycastHit ignore, 0.6f, stand, QueryTriggerInteraction.Ignore)) continue;
+                    if (!Physics.Raycast(p + Vector3.up * 0.9f, inward, out _, 0.6f, stand, QueryTriggerInteraction.Ignore)) continue;
                     // The console faces along the wall normal, away from the wall and into the
                     // room.
                     Quaternion bq = Quaternion.LookRotation(n, Vector3.up);
