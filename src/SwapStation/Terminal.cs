@@ -340,9 +340,9 @@ namespace SwapStation
             Box(rt, new Vector3(0f, 0.985f, 0.06f), new Vector3(Width, 0.05f, 0.56f), metal, 8f);
             // Three rows of nine keys at 5 cm spacing, x from −0.2 to 0.2 and z at 0.23, 0.18 and
             // 0.13; DeskY lifts each row onto the tilted top, so z 0.23 sits at about 0.994 m.
-            for (int col = 0; col < 3; col++)
+            for (int row = 0; row < 3; row++)
                 for (int i = 0; i < 9; i++)
-                    Box(rt, new Vector3(-0.2f + i * 0.05f, DeskY(0.23f - col * 0.05f), 0.23f - col * 0.05f), new Vector3(0.04f, 0.015f, 0.04f), silver, 8f);
+                    Box(rt, new Vector3(-0.2f + i * 0.05f, DeskY(0.23f - row * 0.05f), 0.23f - row * 0.05f), new Vector3(0.04f, 0.015f, 0.04f), silver, 8f);
             // The LEDs sit 3 mm higher than the key formula so they stand slightly proud.
             Box(rt, new Vector3(0.26f, DeskY(0.2f) + 0.003f, 0.2f), new Vector3(0.045f, 0.02f, 0.045f), led, 8f);
             Box(rt, new Vector3(0.26f, DeskY(0.13f) + 0.003f, 0.13f), new Vector3(0.045f, 0.02f, 0.045f), ledRed, 8f);
@@ -393,9 +393,9 @@ namespace SwapStation
 
             // The single collider spans from the floor up to Height, with its center at half of
             // it.
-            var col2 = root.AddComponent<BoxCollider>();
-            col2.center = new Vector3(0f, 0.75f, 0f);
-            col2.size = new Vector3(Width, Height, Depth);
+            var collider = root.AddComponent<BoxCollider>();
+            collider.center = new Vector3(0f, Height / 2f, 0f);
+            collider.size = new Vector3(Width, Height, Depth);
 
             // Set last, so Current never points at a half-built console.
             Current = t;
