@@ -67,19 +67,19 @@ namespace SwapStation
             {
                 // Re-read on every refresh, so a change in this result shows on the screen within
                 // about half a second.
-                bool delegated = SemiFunc.IsMasterClientOrSingleplayer();
+                bool host = SemiFunc.IsMasterClientOrSingleplayer();
                 string key = Station.InteractKeyName();
-                screenHint.text = delegated
+                screenHint.text = host
                     ? Plugin.T($"[{key}]  OPEN", $"[{key}]  OUVRIR")
                     : Plugin.T($"[{key}]  VIEW", $"[{key}]  CONSULTER");
                 if (screenLine)
                 {
-                    // The reserve count appears only when delegated is true and CfgUseReserve is
+                    // The reserve count appears only for the host when CfgUseReserve is
                     // on; otherwise the fixed line from Build is restored. The first string adds
                     // "s" for every count but 1, so 0 reads "upgrades", while the second adds it
                     // only above 1.
                     int pool = Upgrades.ReserveTotal;
-                    screenLine.text = delegated && Plugin.CfgUseReserve.Value
+                    screenLine.text = host && Plugin.CfgUseReserve.Value
                         ? Plugin.T($"Reserve: {pool} upgrade{(pool == 1 ? "" : "s")}", $"Réserve : {pool} amélioration{(pool > 1 ? "s" : "")}")
                         : Plugin.T("Upgrade reassignment", "Réaffectation des améliorations");
                 }
@@ -182,14 +182,14 @@ namespace SwapStation
                     if (!Physics.Raycast(p + Vector3.up * 0.9f, inward, out _, 0.6f, stand, QueryTriggerInteraction.Ignore)) continue;
                     // The console faces along the wall normal, away from the wall and into the
                     // room.
-                    Quaternion bq = Quaternion.LookRotation(n, Vector3.up);
+                    Quaternion facing = Quaternion.LookRotation(n, Vector3.up);
                     // the station's own footprint must be clear of props and players,
                     // and the space in front of it must be free
-                    if (Physics.CheckBox(p + Vector3.up * 0.79f, new Vector3(0.3f, 0.69f, 0.22f), bq, movable, QueryTriggerInteraction.Ignore)) continue;
+                    if (Physics.CheckBox(p + Vector3.up * 0.79f, new Vector3(0.3f, 0.69f, 0.22f), facing, movable, QueryTriggerInteraction.Ignore)) continue;
                     // This front box sits 0.7 m out and spans 0.3 to 1.7 m high against Default
                     // only; the footprint box above spans 0.1 to 1.48 m and also sees props and
                     // players.
-                    if (Physics.CheckBox(p + n * 0.7f + Vector3.up, new Vector3(0.3f, 0.7f, 0.3f), bq, stand, QueryTriggerInteraction.Ignore)) continue;
+                    if (Physics.CheckBox(p + n * 0.7f + Vector3.up, new Vector3(0.3f, 0.7f, 0.3f), facing, stand, QueryTriggerInteraction.Ignore)) continue;
 
                     // Compared on the horizontal plane, so height differences between floor and
                     // truck screen don't count.
@@ -197,7 +197,7 @@ namespace SwapStation
                     if (fromTruck < 1.6f) continue;                       // keep clear of the truck screen
                     if (spawns.Any(sp => Vector3.Distance(Flat(sp), Flat(p)) < 0.75f)) continue;
                     // keep clear of storage volumes
-                    if (volumes.Any(sl => Vector3.Distance(sl, p + Vector3.up * 0.5f) < 0.9f)) continue;
+                    if (volumes.Any(v => Vector3.Distance(v, p + Vector3.up * 0.5f) < 0.9f)) continue;
 
                     float fromCenter = Vector3.Distance(Flat(p), Flat(center));
                     // A wall normal at right angles to the open axis earns the full 2 and a
@@ -209,7 +209,7 @@ namespace SwapStation
                                   + Mathf.Min(fromTruck, 4f) * 0.1f;                // some distance from the truck screen
                     // Strictly greater, so among equal scores the first candidate found keeps the
                     // spot.
-                    if (score > bestScore) { bestScore = score; pos = p; rot = bq; }
+                    if (score > bestScore) { bestScore = score; pos = p; rot = facing; }
                 }
             }
             // bestScore still holds MinValue only when every candidate was rejected.
