@@ -190,7 +190,7 @@ namespace SwapStation
             lobbyTime += Time.deltaTime;
             // If no font can be found or StationUI.Ensure fails, the frame is skipped and both are
             // tried again on the next frame.
-            if (!Font() || !StationUI.Ensure(font, fontMat)) return;
+            if (!EnsureFont() || !StationUI.Ensure(font, fontMat)) return;
             // placed is set before Place runs, so if FindSpot fails the terminal is not tried
             // again until the level changes.
             if (!placed && lobbyTime > 1.5f) { placed = true; Place(); }
@@ -246,7 +246,7 @@ namespace SwapStation
             Plugin.Log.LogInfo(string.Format("Terminal placed at {0} facing {1} ({2})", pos, rot * Vector3.forward, where));
         }
 
-        bool Font()
+        bool EnsureFont()
         {
             if (font) return true;
             // The font is taken from the energy or health HUD text so the terminal matches the
@@ -331,10 +331,10 @@ namespace SwapStation
             Camera cam = GameDirector.instance && GameDirector.instance.MainCamera ? GameDirector.instance.MainCamera : Camera.main;
             if (!t || !cam) return false;
             Vector3 eye = cam.transform.position, fwd = cam.transform.forward;
-            Vector3 want = t.transform.position + Vector3.up * 1.1f;
+            Vector3 aim = t.transform.position + Vector3.up * 1.1f;
             // The aim point is 1.1 m above the terminal's base. Beyond 3.2 m from the eye, nothing
             // counts as looking at it.
-            if ((want - eye).sqrMagnitude > 3.2f * 3.2f) return false;
+            if ((aim - eye).sqrMagnitude > 3.2f * 3.2f) return false;
             if (mask == 0) mask = LayerMask.GetMask("Default", "PhysGrabObject", "PhysGrabObjectCart", "PhysGrabObjectHinge", "StaticGrabObject");
             RaycastHit hit;
             // If the ray hits anything within 2.6 m, it counts only when the hit collider is part
@@ -342,7 +342,7 @@ namespace SwapStation
             if (Physics.Raycast(eye, fwd, out hit, 2.6f, mask, QueryTriggerInteraction.Ignore))
                 return hit.collider && hit.collider.transform.IsChildOf(t.transform);
             // When the ray hits nothing, aiming within 18 degrees of the aim point is enough.
-            return Vector3.Angle(fwd, want - eye) < 18f;
+            return Vector3.Angle(fwd, aim - eye) < 18f;
         }
     }
 }
