@@ -392,14 +392,14 @@ internal class StationUI : MonoBehaviour
             .OrderByDescending(x => x.Value)
             .ToList();
         var total = current.Sum(x => x.Value);
-        // For counts 4, 1 and 0 the total is 5, so base is 1 and extra is 2; the targets are 2, 2
+        // For counts 4, 1 and 0 the total is 5, so share is 1 and extra is 2; the targets are 2, 2
         // and 1, and the deltas are -2, +1 and +1. A spread already within one produces no ops.
-        var basev = total / online.Count;
+        var share = total / online.Count;
         var extra = total % online.Count;
         var ops = new List<Upgrades.Op>();
         for (var i = 0; i < current.Count; i++)
         {
-            var want = basev + (i < extra ? 1 : 0);
+            var want = share + (i < extra ? 1 : 0);
             var delta = want - current[i].Value;
             if (delta != 0) ops.Add(new Upgrades.Op { Id = current[i].Key.Id, Key = key, Delta = delta });
         }
@@ -583,8 +583,8 @@ internal class StationUI : MonoBehaviour
         if (keys.Count > VisibleRows)
         {
             // For 20 upgrades at scroll 6, this reads "rows 7-20 of 20".
-            var shownKeys = Mathf.Min(keys.Count, scroll + VisibleRows);
-            Text(table, Plugin.T($"rows {scroll + 1}-{shownKeys} of {keys.Count}  (wheel)", $"lignes {scroll + 1}-{shownKeys} sur {keys.Count}  (molette)"),
+            var lastRow = Mathf.Min(keys.Count, scroll + VisibleRows);
+            Text(table, Plugin.T($"rows {scroll + 1}-{lastRow} of {keys.Count}  (wheel)", $"lignes {scroll + 1}-{lastRow} sur {keys.Count}  (molette)"),
                 14, Grey, TextAlignmentOptions.Right, new Vector2(W - 300, -60f - VisibleRows * RowH - 2), new Vector2(260, 20));
         }
     }
